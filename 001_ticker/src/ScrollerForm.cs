@@ -249,6 +249,7 @@ namespace ticker
 
         public void ForceAppBar(Rectangle r)
         {
+            if (IsMono) return;
             if (_appBar != null)
             {
                 _appBar.Dispose();
@@ -741,12 +742,12 @@ namespace ticker
             {
                 DateTime utcNow = DateTime.UtcNow;
                 // The market-hours check uses US Eastern time. On weekends and outside 06:00 to
-                // 20:59, stocks refresh every 4 minutes.
-                TimeZoneInfo easternZone = TimeZoneInfo.FindSystemTimeZoneById("Eastern Standard Time");
+                // 20:59, this tick waits 4 minutes; the setting itself is kept.
+                TimeZoneInfo easternZone = TimeZoneInfo.FindSystemTimeZoneById(IsMono ? "America/New_York" : "Eastern Standard Time");
                 DateTime estNow = TimeZoneInfo.ConvertTimeFromUtc(utcNow, easternZone);
                 if (estNow.DayOfWeek == DayOfWeek.Saturday || estNow.DayOfWeek == DayOfWeek.Sunday || estNow.Hour > 20 || estNow.Hour < 6)
                 {
-                    _secondsToRefreshStocks = 4 * 60;
+                    secondsToRefresh = 4 * 60;
                 }
             }
             // The interval is never less than one second, so a setting of zero cannot trigger a
@@ -890,6 +891,91 @@ namespace ticker
             {
                 _ticks.Add(g, new TickingImage(_addImageAfterRssText));
             }
+        }
+        /// <summary>
+        /// Adds the next stock of the list as its name, then price and change in the colour of
+        /// the change. A ticker with no quote yet adds nothing.
+        /// </summary>
+        private void addNextTickingQuote(Graphics g)
+        {
+            var quotes = _quotes;
+            var stocks = _stocks;
+            if (quotes == null || stocks.Length == 0)
+                return;
+            var ticker = stocks[NextTickingItemIndex % stocks.Length].Trim();
+            NextTickingItemIndex++;
+            QuoteResult quote;
+            if (ticker == "" || !quotes.TryGetValue(ticker, out quote) && !quotes.TryGetValue(ticker.ToUpperInvariant(), out quote))
+                return;
+            var link = Program.MakeYahooLink(ticker);
+            var title = quote.ContainsKey(QuoteItem.CompanyName) ? quote[QuoteItem.CompanyName] + " (" + ticker + ")" : ticker;
+            _ticks.Add(g, new TickingText(quoteName(ticker, quote), _stockNameBrush, Font, 4)
+                {Tag = ticker, TagLink = link, ToolTipTitle = title, ItemType = TickingItemType.QuoteTickerName});
+            foreach (var itemType in new[] { TickingItemType.QuoteValue, TickingItemType.QuoteChange })
+            {
+                var text = new TickingText("", _stockNameBrush, Font, itemType == TickingItemType.QuoteChange ? 24 : 4)
+                    {Tag = ticker, TagLink = link, ToolTipTitle = title, ItemType = itemType};
+                setQuoteText(text, quote);
+                if (text.Text != "")
+                    _ticks.Add(g, text);
+            }
+        }
+
+        /// <summary>
+        /// The renameStock entry, else the company name when showQuoteNames is on, else the
+        /// ticker.
+        /// </summary>
+        private static string quoteName(string ticker, QuoteResult quote)
+        {
+            string name;
+            if (_renameStocks.TryGetValue(ticker, out name))
+                return name;
+            if (_showQuoteNames && quote.ContainsKey(QuoteItem.CompanyName) && !string.IsNullOrWhiteSpace(quote[QuoteItem.CompanyName] as string))
+                return (string)quote[QuoteItem.CompanyName];
+            return ticker;
+        }
+
+        /// <summary>
+        /// Writes the price or the change (with percent) of the quote into the text, green when
+        /// up and red when down. The change comes from the quote, else from the previous close.
+        /// </summary>
+        private void setQuoteText(TickingText text, QuoteResult quote)
+        {
+            if (!quote.ContainsKey(QuoteItem.DelayedPrice))
+                return;
+            var price = quote.DelayedPrice;
+            decimal? change = null, percent = null;
+            if (quote.ContainsKey(QuoteItem.Change))
+                change = Convert.ToDecimal(quote[QuoteItem.Change]);
+            else if (quote.ContainsKey(QuoteItem.PrevClose))
+                change = price - Convert.ToDecimal(quote[QuoteItem.PrevClose]);
+            if (quote.ContainsKey(QuoteItem.PercentChange))
+                percent = Convert.ToDecimal(quote[QuoteItem.PercentChange]);
+            else if (change.HasValue && price != change.Value)
+                percent = change.Value * 100 / (price - change.Value);
+            text.Brush = !change.HasValue ? _stockNameBrush : change.Value < 0 ? Brushes.Red : Brushes.LimeGreen;
+            if (text.ItemType == TickingItemType.QuoteValue)
+                text.Text = price.ToString("N2", CultureInfo.InvariantCulture);
+            else if (text.ItemType == TickingItemType.QuoteChange)
+                text.Text = !change.HasValue ? "" : change.Value.ToString("+0.00;-0.00;0.00", CultureInfo.InvariantCulture) +
+                    (percent.HasValue ? " (" + percent.Value.ToString("+0.00;-0.00;0.00", CultureInfo.InvariantCulture) + "%)" : "");
+        }
+
+        /// <summary>
+        /// Rewrites a quote text already on the strip from the new quotes; runs on the worker
+        /// that read them.
+        /// </summary>
+        private void updateQuoteTickingItem(TickingText tick)
+        {
+            var ticker = tick.Tag as string;
+            var quotes = _quotes;
+            QuoteResult quote;
+            if (ticker == null || quotes == null || !quotes.TryGetValue(ticker, out quote) && !quotes.TryGetValue(ticker.ToUpperInvariant(), out quote))
+                return;
+            if (tick.ItemType == TickingItemType.QuoteTickerName)
+                tick.Text = quoteName(ticker, quote);
+            else
+                setQuoteText(tick, quote);
         }
         protected override void OnMouseUp(MouseEventArgs e)
         {

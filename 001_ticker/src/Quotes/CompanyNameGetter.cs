@@ -530,7 +530,7 @@ namespace ticker.Quotes
         }
 
         // not theory, nor elegance - a practice, down to earth solution
-        private static string[] parseCsvLine(string line)
+        internal static string[] parseCsvLine(string line)
         {
             var l = new List<string>();
             var fq = false;
