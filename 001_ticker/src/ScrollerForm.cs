@@ -74,6 +74,7 @@ namespace ticker
         public ScrollerForm()
         {
             InitializeComponent();
+            TickingOption = _tickingOption;
             DesiredFormBounds = WinApi.CreateBounds(false, 0, _linesHeight, -1);
             Location = new Point(0, 0);
             Size = new Size(1, 1);
