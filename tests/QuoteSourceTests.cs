@@ -1,0 +1,68 @@
+using System.Collections.Generic;
+using System.IO;
+using ticker;
+using ticker.Quotes;
+using Xunit;
+
+namespace tests
+{
+    /// <summary>
+    /// Each source against the stand-in: a known ETF, a known stock or a falling ETF, and an
+    /// unknown ticker that is left out.
+    /// </summary>
+    public class QuoteSourceTests
+    {
+        static readonly QuoteItem[] _items =
+        {
+            QuoteItem.DelayedPrice, QuoteItem.PercentChange, QuoteItem.CompanyName, QuoteItem.PrevClose,
+            QuoteItem.Volume, QuoteItem.AvgVolume, QuoteItem.Bid, QuoteItem.Ask, QuoteItem.BidSize, QuoteItem.AskSize
+        };
+
+        static Dictionary<string, QuoteResult> Read(IQuoteSource source, params string[] tickers)
+        {
+            Program.ApplicationSetup = new XSettings(Path.GetTempFileName());
+            var quotes = source.GetQuotes(tickers, _items);
+            Assert.False(quotes.ContainsKey("ZZZ"));
+            Assert.Equal(512.34m, quotes["SPY"].DelayedPrice);
+            return quotes;
+        }
+
+        [Fact]
+        public void YahooDownloaderReadsTheFieldsAsked()
+        {
+            var quotes = Read(new YahooDownloader(), "SPY", "MSFT", "ZZZ");
+            Assert.Equal(508.10m, quotes["SPY"][QuoteItem.PrevClose]);
+            Assert.Equal(0.83m, quotes["SPY"][QuoteItem.PercentChange]);
+            Assert.Equal(61234500m, quotes["SPY"][QuoteItem.Volume]);
+            Assert.Equal("Microsoft Corporation", quotes["MSFT"][QuoteItem.CompanyName]);
+            Assert.False(quotes["SPY"].ContainsKey(QuoteItem.Change));
+        }
+
+        [Fact]
+        public void GoogleDownloaderTakesNamesFromTheCompanyLists()
+        {
+            var quotes = Read(new GoogleDownloader(), "SPY", "MSFT", "ZZZ");
+            Assert.Equal(508.10m, quotes["SPY"][QuoteItem.PrevClose]);
+            Assert.Equal("SPDR S&P 500 ETF Trust", quotes["SPY"][QuoteItem.CompanyName]);
+            Assert.Equal("Microsoft Corporation", quotes["MSFT"][QuoteItem.CompanyName]);
+            Assert.Equal(415.50m, quotes["MSFT"].DelayedPrice);
+        }
+
+        [Fact]
+        public void ExTradingSourceReadsPricesAndNames()
+        {
+            var quotes = Read(new ExTradingSource(), "SPY", "MSFT", "ZZZ");
+            Assert.Equal("Microsoft Corporation", quotes["MSFT"][QuoteItem.CompanyName]);
+        }
+
+        [Fact]
+        public void AltDownloaderSignsEtfChangesByTheirDirection()
+        {
+            var quotes = Read(new AltDownloader(), "SPY", "DIA", "ZZZ");
+            Assert.Equal(0.83m, quotes["SPY"][QuoteItem.PercentChange]);
+            Assert.Equal(-0.47m, quotes["DIA"][QuoteItem.PercentChange]);
+            Assert.Equal(391.05m, quotes["DIA"][QuoteItem.PrevClose]);
+            Assert.Equal("SPDR Dow Jones Industrial Average ETF", quotes["DIA"][QuoteItem.CompanyName]);
+        }
+    }
+}

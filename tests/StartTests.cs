@@ -1,0 +1,37 @@
+using System.Linq;
+using System.Windows.Forms;
+using ticker;
+using Xunit;
+
+namespace tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void EachLineIsPlacedWhereTheSettingsSay()
+        {
+            var main = TickerRun.Start(
+                "<ExtraLine><IsOrdered>True</IsOrdered><IsTopLine>True</IsTopLine><AtLineCount>1</AtLineCount></ExtraLine>" +
+                "<ExtraLine></ExtraLine>" +
+                "<ExtraLine><IsOrdered>False</IsOrdered><CustomPosition>True</CustomPosition><DesiredFormBounds>10,20,500,36</DesiredFormBounds></ExtraLine>");
+            try
+            {
+                var area = Screen.PrimaryScreen.WorkingArea;
+                var h = main.DesiredFormBounds.Height;
+                Assert.Equal(new System.Drawing.Rectangle(Screen.PrimaryScreen.Bounds.Left, area.Bottom - h, Screen.PrimaryScreen.Bounds.Width, h), main.DesiredFormBounds);
+                var top = Assert.Single(Program.TopLines);
+                Assert.Equal(area.Top + h, top.DesiredFormBounds.Top);
+                // The line with no placement takes the next free slot on the default line's edge.
+                Assert.Equal(2, Program.BottomLines.Count);
+                Assert.Equal(area.Bottom - 2 * h, Program.BottomLines[1].DesiredFormBounds.Top);
+                var custom = Assert.Single(Program.CustomPositioned);
+                Assert.Equal(System.Drawing.Rectangle.FromLTRB(10, 20, 500, 36), custom.DesiredFormBounds);
+                Assert.Equal(4, Program.AllScrollers.Count());
+            }
+            finally
+            {
+                TickerRun.Stop();
+            }
+        }
+    }
+}
