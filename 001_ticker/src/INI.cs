@@ -64,15 +64,13 @@ namespace ticker
             for (int i = 0; i < lines.Count; i++)
             {
                 if (isHeader(lines[i]))
-                {
                     current = lines[i].Trim().Trim('[', ']');
-                    continue;
-                }
                 if (!string.Equals(current, section, StringComparison.OrdinalIgnoreCase))
                     continue;
+                // The new key goes after the section's last line.
                 sectionEnd = i + 1;
                 var eq = lines[i].IndexOf('=');
-                if (eq >= 0 && string.Equals(lines[i].Substring(0, eq).Trim(), key, StringComparison.OrdinalIgnoreCase))
+                if (!isHeader(lines[i]) && eq >= 0 && string.Equals(lines[i].Substring(0, eq).Trim(), key, StringComparison.OrdinalIgnoreCase))
                 {
                     lines[i] = key + "=" + value;
                     File.WriteAllLines(_path, lines);
@@ -81,12 +79,8 @@ namespace ticker
             }
             if (sectionEnd < 0)
             {
-                sectionEnd = lines.FindIndex(l => isHeader(l) && string.Equals(l.Trim().Trim('[', ']'), section, StringComparison.OrdinalIgnoreCase)) + 1;
-                if (sectionEnd == 0)
-                {
-                    lines.Add("[" + section + "]");
-                    sectionEnd = lines.Count;
-                }
+                lines.Add("[" + section + "]");
+                sectionEnd = lines.Count;
             }
             lines.Insert(sectionEnd, key + "=" + value);
             File.WriteAllLines(_path, lines);

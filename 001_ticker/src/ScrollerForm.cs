@@ -905,8 +905,8 @@ namespace ticker
                 return;
             var ticker = stocks[NextTickingItemIndex % stocks.Length].Trim();
             NextTickingItemIndex++;
-            QuoteResult quote;
-            if (ticker == "" || !quotes.TryGetValue(ticker, out quote) && !quotes.TryGetValue(ticker.ToUpperInvariant(), out quote))
+            var quote = findQuote(quotes, ticker);
+            if (quote == null)
                 return;
             var link = Program.MakeYahooLink(ticker);
             var title = quote.ContainsKey(QuoteItem.CompanyName) ? quote[QuoteItem.CompanyName] + " (" + ticker + ")" : ticker;
@@ -920,6 +920,18 @@ namespace ticker
                 if (text.Text != "")
                     _ticks.Add(g, text);
             }
+        }
+
+        /// <summary>
+        /// The quote of the ticker as listed, else as the service spells it in upper case; null
+        /// when there is none.
+        /// </summary>
+        private static QuoteResult findQuote(Dictionary<string, QuoteResult> quotes, string ticker)
+        {
+            QuoteResult quote;
+            if (quotes == null || ticker == "" || !quotes.TryGetValue(ticker, out quote) && !quotes.TryGetValue(ticker.ToUpperInvariant(), out quote))
+                return null;
+            return quote;
         }
 
         /// <summary>
@@ -969,9 +981,8 @@ namespace ticker
         private void updateQuoteTickingItem(TickingText tick)
         {
             var ticker = tick.Tag as string;
-            var quotes = _quotes;
-            QuoteResult quote;
-            if (ticker == null || quotes == null || !quotes.TryGetValue(ticker, out quote) && !quotes.TryGetValue(ticker.ToUpperInvariant(), out quote))
+            var quote = ticker == null ? null : findQuote(_quotes, ticker);
+            if (quote == null)
                 return;
             if (tick.ItemType == TickingItemType.QuoteTickerName)
                 tick.Text = quoteName(ticker, quote);
