@@ -55,23 +55,46 @@ namespace tests
             {
                 var ticks = TickerRun.Ticks(form);
                 var start = ticks.SecondsToScroll800PixelsPersistant;
-                MenuItem(form, "Faster").PerformClick();
-                TickerRun.Call(form, "OnKeyPress", new KeyPressEventArgs('+'));
-                var faster = ticks.SecondsToScroll800PixelsPersistant;
-                Assert.True(faster < start);
-
+                // A key pressed while hovering steps from the saved speed, which shows once the
+                // hover ends.
                 TickerRun.Call(form, "onMouseMoveOrHover");
                 ticks.Slower(true);
+                TickerRun.Call(form, "OnKeyPress", new KeyPressEventArgs('+'));
                 TickerRun.Call(form, "onStopHovering");
-                Assert.Equal(faster, ticks.SecondsToScroll800Pixels);
+                Assert.Equal(start / 1.15, ticks.SecondsToScroll800PixelsPersistant, 3);
+                Assert.Equal(start / 1.15, ticks.SecondsToScroll800Pixels, 3);
 
+                MenuItem(form, "Faster").PerformClick();
                 TickerRun.Call(form, "OnKeyPress", new KeyPressEventArgs('-'));
-                Assert.True(ticks.SecondsToScroll800PixelsPersistant > faster);
+                Assert.Equal(start / 1.15, ticks.SecondsToScroll800PixelsPersistant, 3);
                 form.SaveSettings();
                 Assert.Equal(ticks.SecondsToScroll800PixelsPersistant.ToString(), new XSettings(TickerRun.SettingsPath)["secondsToScroll800Pixels"]);
             }
             finally
             {
+                TickerRun.Stop();
+            }
+        }
+
+        [Fact]
+        public void RefreshReadsTheQuotesAgainAndDonateIsRecorded()
+        {
+            var table = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "stubs", "quotes.csv");
+            var rows = File.ReadAllText(table);
+            var form = StartWithQuotes("SPY");
+            try
+            {
+                File.WriteAllText(table, rows.Replace(",512.34,", ",520.00,"));
+                MenuItem(form, "Refresh").PerformClick();
+                Assert.True(TickerRun.PumpUntil(() => TickerRun.Ticks(form).OfType<TickingText>().Any(t => t.ItemType == TickingItemType.QuoteValue && t.Text == "520.00")));
+
+                Program.DidDonate = false;
+                MenuItem(form, "Donate!").PerformClick();
+                Assert.True(Program.DidDonate);
+            }
+            finally
+            {
+                File.WriteAllText(table, rows);
                 TickerRun.Stop();
             }
         }

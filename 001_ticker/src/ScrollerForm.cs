@@ -61,7 +61,6 @@ namespace ticker
         private Brush _stockNameBrush = Brushes.LightGray;
         private Color _stockNameColor = Color.LightGray;
         private string[] _stocks = _defaultStocks;
-        private float _speedOnStartHovering;
         private TickerOption _tickingOption = TickerOption.Quotes;
         private bool _wasSetToBottom;
         private static bool? _isMono;
@@ -1215,14 +1214,13 @@ namespace ticker
 
 
         /// <summary>
-        /// Saves the speed when hovering starts, so stopping the hover can restore it after the
+        /// Marks the start of hovering, so stopping the hover restores the saved speed after the
         /// slowdown.
         /// </summary>
         private void onMouseMoveOrHover()
         {
             if (!_mouseHovering)
             {
-                _speedOnStartHovering = _ticks.SecondsToScroll800PixelsPersistant;
                 _mouseHovering = true;
             }
             updateTooltip();
@@ -1249,7 +1247,7 @@ namespace ticker
             if (!_mouseHovering) 
                 return;
             _mouseHovering = false;
-            _ticks.SetSpeed(_speedOnStartHovering, false);
+            _ticks.SetSpeed(_ticks.SecondsToScroll800PixelsPersistant, false);
             _toolTipStopwatch.Stop();
             if (IsMono) return;
             ThreadPool.QueueUserWorkItem(a =>

@@ -131,18 +131,19 @@ namespace ticker
 
         public void Faster()
         {
-            SecondsToScroll800PixelsPersistant = SecondsToScroll800Pixels / SpeedStep;
+            SecondsToScroll800PixelsPersistant = _secondsToScroll800PixelsPersistant / SpeedStep;
         }
 
         /// <summary>
-        /// The hover slow-down passes true, which leaves the saved speed alone.
+        /// The hover slow-down passes true, which leaves the saved speed alone; otherwise the step
+        /// is taken from the saved speed, not from the slowed one.
         /// </summary>
         public void Slower(bool fromHover)
         {
             if (fromHover)
                 SecondsToScroll800Pixels *= SpeedStep;
             else
-                SecondsToScroll800PixelsPersistant = SecondsToScroll800Pixels * SpeedStep;
+                SecondsToScroll800PixelsPersistant = _secondsToScroll800PixelsPersistant * SpeedStep;
         }
 
         public void SetSpeed(float secondsToScroll800Pixels, bool persist)
