@@ -1219,10 +1219,7 @@ namespace ticker
         /// </summary>
         private void onMouseMoveOrHover()
         {
-            if (!_mouseHovering)
-            {
-                _mouseHovering = true;
-            }
+            _mouseHovering = true;
             updateTooltip();
         }
         protected override void OnMouseMove(MouseEventArgs e)
