@@ -38,6 +38,14 @@ namespace tests
         }
 
         [Fact]
+        public void TipTextWrapsAWordTooLongForALineAfterAWrap()
+        {
+            var url = "https://edition.cnn.com/weather/storm/" + new string('x', 40);
+            var tip = BlogPost.PostToTip("Read more about the storm and the cleanup on the coast at " + url + " and after it.");
+            Assert.Contains(url + " and after it.", tip.Replace("\r", "").Replace("\n", ""));
+        }
+
+        [Fact]
         public void FeedWithNoPostsGivesNullAndAMissingFeedThrows()
         {
             Program.ApplicationSetup = new XSettings(Path.GetTempFileName());

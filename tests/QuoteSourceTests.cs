@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using ticker;
 using ticker.Quotes;
 using Xunit;
@@ -53,6 +55,39 @@ namespace tests
         {
             var quotes = Read(new ExTradingSource(), "SPY", "MSFT", "ZZZ");
             Assert.Equal("Microsoft Corporation", quotes["MSFT"][QuoteItem.CompanyName]);
+        }
+
+        [Fact]
+        public void ExTradingSourceRetriesAFailedSymbolListAndQuotesNewListings()
+        {
+            var table = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "stubs", "quotes.csv");
+            var rows = File.ReadAllText(table);
+            var symbolsFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "symbols.json");
+            var symbols = typeof(ExTradingSource).GetField("_symbols", BindingFlags.NonPublic | BindingFlags.Static);
+            Program.ApplicationSetup = new XSettings(Path.GetTempFileName());
+            try
+            {
+                // The service fails once: nothing is cached, and the next call reads the list.
+                symbols.SetValue(null, null);
+                File.Delete(symbolsFile);
+                File.WriteAllText(table, "broken\n1\n");
+                Assert.ThrowsAny<Exception>(() => new ExTradingSource().GetQuotes(new[] { "AAPL" }, _items));
+                File.WriteAllText(table, rows);
+                Assert.Equal("Apple Inc.", new ExTradingSource().GetQuotes(new[] { "AAPL" }, _items)["AAPL"][QuoteItem.CompanyName]);
+
+                // A symbol that the cached list lacks is quoted without a name.
+                symbols.SetValue(null, null);
+                File.WriteAllText(symbolsFile, "[{\"symbol\":\"SPY\",\"name\":\"SPDR S&P 500 ETF Trust\"}]");
+                var quotes = new ExTradingSource().GetQuotes(new[] { "SPY", "IBM" }, _items);
+                Assert.Equal(171.20m, quotes["IBM"].DelayedPrice);
+                Assert.False(quotes["IBM"].ContainsKey(QuoteItem.CompanyName));
+            }
+            finally
+            {
+                File.WriteAllText(table, rows);
+                symbols.SetValue(null, null);
+                File.Delete(symbolsFile);
+            }
         }
 
         [Fact]

@@ -16,6 +16,7 @@ namespace tests
         public void StripShowsNamePriceAndChangeOfEachKnownStock()
         {
             var form = TickerRun.Start("<quotesSource>YahooDownloader</quotesSource><stocksList>SPY,ZZZ MSFT</stocksList>" +
+                                       "<secondsToRefreshStocks>30</secondsToRefreshStocks>" +
                                        "<renameStock><ticker>MSFT</ticker><companyName>Microsoft</companyName></renameStock>");
             try
             {
@@ -30,6 +31,9 @@ namespace tests
                 Assert.Equal(Program.MakeYahooLink("SPY"), spyPrice.TagLink);
                 Assert.Equal("SPDR S&P 500 ETF Trust (SPY)", spyPrice.ToolTipTitle);
                 Assert.DoesNotContain(TickerRun.Ticks(form).OfType<TickingText>(), t => (string)t.Tag == "ZZZ");
+                // Outside US market hours a tick waits 4 minutes, and the setting is kept.
+                form.SaveSettings();
+                Assert.Equal("30", new XSettings(TickerRun.SettingsPath)["secondsToRefreshStocks"]);
 
                 // New quotes rewrite the texts already on the strip, colour included.
                 var quotes = new Dictionary<string, QuoteResult>

@@ -1,4 +1,8 @@
+using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using ticker;
 using Xunit;
@@ -31,6 +35,46 @@ namespace tests
             finally
             {
                 TickerRun.Stop();
+            }
+        }
+
+        [Fact]
+        public void SettingsThatCannotBeUsedOrMovedStopNothingAndStay()
+        {
+            // A file whose root is not "settings" starts the default line.
+            File.WriteAllText(TickerRun.SettingsPath, "<config><stocksList>IBM</stocksList></config>");
+            Program.SettingsFilePath = TickerRun.SettingsPath;
+            try
+            {
+                TickerRun.Call(typeof(Program), null, "loadForms");
+                Assert.Same(Program.DefaultScroller, Assert.Single(Program.AllScrollers));
+            }
+            finally
+            {
+                TickerRun.Stop();
+            }
+
+            // The settings beside the exe stay there when My Documents cannot take them.
+            var bin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "bin");
+            var beside = Path.Combine(bin, "stocksTicker options.xml");
+            File.WriteAllText(beside, "<settings><stocksList>IBM</stocksList></settings>");
+            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(bin, "ticker.exe") + "\"") { UseShellExecute = false };
+            start.EnvironmentVariables["HOME"] = Path.Combine(Path.GetTempFileName(), "home");
+            using (var p = Process.Start(start))
+            {
+                try
+                {
+                    for (var i = 0; i < 50 && File.Exists(beside); i++)
+                        Thread.Sleep(100);
+                    Assert.True(File.Exists(beside));
+                    Assert.False(p.HasExited);
+                }
+                finally
+                {
+                    if (!p.HasExited)
+                        p.Kill();
+                    File.Delete(beside);
+                }
             }
         }
     }

@@ -369,9 +369,9 @@ namespace ticker
                 if (ScrollerSetup.HasOption("stocksList"))
                 {
                     // Commas and single spaces both separate symbols. The replacements first
-                    // collapse ", " and double spaces, so a list like "SPY, DIA" does not produce
-                    // empty entries.
-                    _stocks = ScrollerSetup["stocksList"].Replace(", ", ",").Replace("  ", " ").Split(new[] { ',', ' ' });
+                    // collapse ", " and double spaces; empty entries, as from "SPY ,DIA" or a
+                    // trailing comma, are dropped.
+                    _stocks = ScrollerSetup["stocksList"].Replace(", ", ",").Replace("  ", " ").Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 }
             }
             catch
@@ -424,8 +424,8 @@ namespace ticker
                 {
                     IsOrdered = true;
                     IsTopLine = Program.DefaultScroller.IsTopLine;
-                    AtMonitorNumber = Math.Max(Program.Screens.Count, AtMonitorNumber);
-                    var at = Math.Min(0, AtMonitorNumber);
+                    AtMonitorNumber = Math.Min(Program.Screens.Count - 1, AtMonitorNumber);
+                    var at = Math.Max(0, AtMonitorNumber);
                     AtLineCount = IsTopLine ? Program.Screens[at].TopLines.Count : Program.Screens[at].BottomLines.Count;
                     DesiredFormBounds = WinApi.CreateBounds(IsTopLine, AtLineCount, _linesHeight, AtMonitorNumber);
                 }
@@ -451,8 +451,7 @@ namespace ticker
                 var insertIndex = contextMenuStrip1.Items.IndexOf(foxnewsHeadlinesToolStripMenuItem) + 1;
                 feedsToContextMenu(feeds, insertIndex, contextMenuStrip1.Items);
                 // Stock renames are static and shared by all strips, so only the first strip to
-                // load fills them. A duplicate ticker throws and ends the try block, which also
-                // skips the "HideDefaultFeeds" check after it.
+                // load fills them. Of two entries for one ticker the first wins.
                 if (_renameStocks.Count == 0)
                     foreach (
                         var renameItem in
@@ -463,7 +462,8 @@ namespace ticker
                         where j.tickerEl != null
                         select new { Ticker = j.tickerEl.Value, CompanyName = j.i.compantNameEl.Value })
                     {
-                        _renameStocks.Add(renameItem.Ticker, renameItem.CompanyName);
+                        if (!_renameStocks.ContainsKey(renameItem.Ticker))
+                            _renameStocks.Add(renameItem.Ticker, renameItem.CompanyName);
                     }
                 if (ScrollerSetup.Root.GetValue("HideDefaultFeeds", false))
                 {
@@ -780,11 +780,15 @@ namespace ticker
                         var allPosts = new List<BlogPost>();
                         // Publishes the empty list at once, only when nothing is showing yet, so
                         // painting can pick up posts as each feed task appends them. Existing
-                        // items stay visible until the round completes.
+                        // items stay visible until the round completes; a list published anew is
+                        // shown from its first post.
                         lock (this)
                         {
                             if (_rssItems == null)
+                            {
                                 _rssItems = allPosts;
+                                NextTickingItemIndex = 0;
+                            }
                         }
                         foreach (var url in enumAllFeedsUrls(TickingOption == TickerOption.RandomWithStocksHeadlines))
                         {
@@ -793,6 +797,8 @@ namespace ticker
                         Task.WaitAll(rd.ToArray());
                         lock (this)
                         {
+                            if (_rssItems != allPosts)
+                                NextTickingItemIndex = 0;
                             _rssItems = allPosts;
                         }
                         // The refresh stopwatch was reset but not restarted before this task was
@@ -1048,8 +1054,7 @@ namespace ticker
         {
             // The first mouse event only records the anchor point. Later events move the tickers
             // by the x delta. A move of more than 4 pixels counts as a drag for the click check.
-            if (ScrollerSetup.Root.GetValue("CtrlDrag", false) &&
-                ModifierKeys == Keys.Control && e.Button == MouseButtons.Left ? true : e.Button == MouseButtons.Left)
+            if ((!ScrollerSetup.Root.GetValue("CtrlDrag", false) || ModifierKeys == Keys.Control) && e.Button == MouseButtons.Left)
             {
                 if (!_lastMouseDn.HasValue)
                 {
@@ -1172,7 +1177,7 @@ namespace ticker
             {
                 // Uses the same splitting rules as the saved "stocksList" value, so an edited list
                 // round-trips through the settings.
-                _stocks = fs.textBox1.Text.Replace(", ", ",").Replace("  ", " ").Split(new[] { ',', ' ' });
+                _stocks = fs.textBox1.Text.Replace(", ", ",").Replace("  ", " ").Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 _quotes = null;
                 TickingOption = TickerOption.Quotes;
                 _ticks.TrimPending();
@@ -1367,7 +1372,7 @@ namespace ticker
             if (TickingOption != TickerOption.Quotes)
             {
                 if(_toolTipStopwatch.IsRunning)
-                    if (_toolTipStopwatch.Elapsed.Seconds < 1)
+                    if (_toolTipStopwatch.Elapsed.TotalSeconds < 1)
                         return;
                 var newTooltipTitle = txt.Text;
                 var post = BlogPost.PostToTip(tickingTag);

@@ -131,14 +131,16 @@ namespace ticker
 				catch
 				{
 					// Move or delete failed, for example on a read-only install folder: copy and
-					// delete are each tried on their own, and the path switches to My Documents
-					// either way.
+					// delete are each tried on their own. Only once My Documents holds the file is
+					// the original deleted and the path switched there.
 					try
 					{
 						File.Copy(SettingsFilePath, myDocsSettings);
 					}
 					catch
 					{ }
+					if (!File.Exists(myDocsSettings))
+						return;
 					try
 					{
 						File.Delete(SettingsFilePath);
@@ -477,9 +479,10 @@ namespace ticker
                 while (ln2.Length > 65 && countLines < 15)
                 {
                     // Breaks at the last space within the first 66 characters, or hard at 65 if
-                    // there is none; the space starts the next piece and is trimmed when added.
+                    // there is none past the first; the space starts the next piece and is
+                    // trimmed when added.
                     int lst = ln2.LastIndexOf(' ', 65);
-                    if (lst < 0) lst = 65;
+                    if (lst <= 0) lst = 65;
                     appendLine(ln2.Substring(0, lst));
                     ln2 = ln2.Substring(lst);
                 }

@@ -86,7 +86,7 @@ namespace ticker.Quotes
                                 if (openTag == null)
                                     if (line.StartsWith("<"))
                                         if (!line.StartsWith("<xml") && !line.StartsWith("<!DOCTYP"))
-                                            openTag = line.Substring(1, Math.Min(line.IndexOf(' '), line.IndexOf('>')) - 1);
+                                            openTag = line.Substring(1).Split(' ', '>')[0];
                                 // This is checked before tryParse, so the line that ends the read
                                 // is kept in the result but never parsed. A closing tag at column
                                 // 0 does not match, because the test is "> 0".
@@ -196,7 +196,7 @@ namespace ticker.Quotes
                     if (openTag == null)
                         if (line.StartsWith("<"))
                             if (!line.StartsWith("<xml") && !line.StartsWith("<!DOCTYP"))
-                                openTag = line.Substring(1, Math.Min(line.IndexOf(' '), line.IndexOf('>')) - 1);
+                                openTag = line.Substring(1).Split(' ', '>')[0];
                     if ((openTag != null && line.IndexOf("</" + openTag, StringComparison.Ordinal) > 0) ||
                         (stopsIfLineContains != null && line.Contains(stopsIfLineContains)))
                         break;
@@ -212,11 +212,12 @@ namespace ticker.Quotes
 
         /// <summary>
         /// Runs pageDn.exe with the ticker as its argument and waits for it to exit. It then reads
-        /// the page that program leaves in the user's Documents folder as "&lt;ticker&gt;.html".
+        /// the page that program leaves in the user's Documents folder as "&lt;ticker&gt;.html",
+        /// with a colon of the ticker written as "_".
         /// </summary>
         private static string readUrlFile(string ticker, string stopsIfLineContains = null, Action<string> tryParse = null, Func<bool> shouldStop = null)
         {
-            var downloadedFile = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\" + ticker + ".html";
+            var downloadedFile = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\" + ticker.Replace(':', '_') + ".html";
 
             // An earlier copy is deleted first, so a run that writes nothing returns null instead
             // of stale content.
@@ -229,6 +230,7 @@ namespace ticker.Quotes
             try { pr.PriorityBoostEnabled = false; } catch { }
             pr.EnableRaisingEvents = true;
             pr.WaitForExit();
+            pr.Dispose();
 
 
             if (!File.Exists(downloadedFile))
@@ -253,7 +255,7 @@ namespace ticker.Quotes
                     if (openTag == null)
                         if (line.StartsWith("<"))
                             if (!line.StartsWith("<xml") && !line.StartsWith("<!DOCTYP"))
-                                openTag = line.Substring(1, Math.Min(line.IndexOf(' '), line.IndexOf('>')) - 1);
+                                openTag = line.Substring(1).Split(' ', '>')[0];
                     if ((openTag != null && line.IndexOf("</" + openTag, StringComparison.Ordinal) > 0) ||
                         (stopsIfLineContains != null && line.Contains(stopsIfLineContains)))
                         break;
@@ -321,7 +323,7 @@ namespace ticker.Quotes
                     if (openTag == null)
                         if (line.StartsWith("<"))
                             if (!line.StartsWith("<xml") && !line.StartsWith("<!DOCTYP", StringComparison.InvariantCultureIgnoreCase))
-                                openTag = line.Substring(1, Math.Min(line.IndexOf(' '), line.IndexOf('>')) - 1);
+                                openTag = line.Substring(1).Split(' ', '>')[0];
                     if ((openTag != null && line.IndexOf("</" + openTag, StringComparison.Ordinal) > 0) ||
                         (stopsIfLineContains != null && line.Contains(stopsIfLineContains)))
                         break;
@@ -371,7 +373,7 @@ namespace ticker.Quotes
                                     if (line.StartsWith("<"))
                                         if (!line.StartsWith("<xml") &&
                                             !line.StartsWith("<!DOCTYP", StringComparison.InvariantCultureIgnoreCase))
-                                            openTag = line.Substring(1, Math.Min(line.IndexOf(' '), line.IndexOf('>')) - 1);
+                                            openTag = line.Substring(1).Split(' ', '>')[0];
 
                                 if ((openTag != null && line.IndexOf("</" + openTag, StringComparison.Ordinal) > 0) ||
                                     (stopsIfLineContains != null && line.Contains(stopsIfLineContains)))
@@ -426,7 +428,7 @@ namespace ticker.Quotes
             // only for a marker listed in _mktWatchCountries. Example: "SHOP.TO" becomes
             // "SHOP?countrycode=ca".
             if (posColon >= 0)
-                mark = ticker.Substring(0, posColon);
+                mark = ticker.Substring(0, posColon + 1);
             if (posDot >= 0)
                 mark = ticker.Substring(posDot);
             if (mark != null && _mktWatchCountries.ContainsKey(mark))

@@ -219,7 +219,6 @@ namespace ticker.Quotes
         {
             if (_symbols == null)
             {
-                _symbols = new Dictionary<string, Symbol>(StringComparer.InvariantCultureIgnoreCase);
                 string symbolsFile = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\symbols.json";
                 string symbols;
                 if (File.Exists(symbolsFile))
@@ -229,11 +228,13 @@ namespace ticker.Quotes
                 else
                 {
                     symbols = DownloadSymbols();
-                    // If the download fails, symbols is null, so nothing usable is cached and the
-                    // parse below throws.
-                    File.WriteAllText(symbolsFile, symbols);
+                    // If the download fails, symbols is null: nothing is cached, the parse below
+                    // throws and the table stays unloaded, so the next call tries again.
+                    if (symbols != null)
+                        File.WriteAllText(symbolsFile, symbols);
                 }
                 JArray symbolsArr = JArray.Parse(symbols);
+                _symbols = new Dictionary<string, Symbol>(StringComparer.InvariantCultureIgnoreCase);
                 foreach (var symo in symbolsArr)
                 {
                     Symbol sym = symo.ToObject<Symbol>();
@@ -244,8 +245,11 @@ namespace ticker.Quotes
             }
 
             // Symbols are upper-cased for the request; avoided tickers are dropped before it, so
-            // they get no result at all.
-            string tickersStr = DownloadManyQuotes(tickers.Where(t => !_avoidTickers.Contains(t)).Select(t => t.ToUpper()).ToArray());
+            // they get no result at all. The avoid set is read under the lock its writer takes.
+            string[] requested;
+            lock (_fromOther)
+                requested = tickers.Where(t => !_avoidTickers.Contains(t)).Select(t => t.ToUpper()).ToArray();
+            string tickersStr = DownloadManyQuotes(requested);
             if (tickersStr == null)
                 return null;
 
@@ -266,9 +270,12 @@ namespace ticker.Quotes
                 QuoteResult r = new QuoteResult
                 {
                     { QuoteItem.Ticker, quote.symbol },
-                    { QuoteItem.DelayedPrice, quote.price },
-                    { QuoteItem.CompanyName, _symbols[quote.symbol].name }
+                    { QuoteItem.DelayedPrice, quote.price }
                 };
+                // A symbol missing from the cached list, such as a new listing, has no name.
+                Symbol listed;
+                if (_symbols.TryGetValue(quote.symbol, out listed))
+                    r.Add(QuoteItem.CompanyName, listed.name);
                 bool foLookupNecessary;
                 lock (_fromOther) { foLookupNecessary = _fromOther.ContainsKey(quote.symbol) || _avoidTickers.Contains(quote.symbol); }
 
@@ -292,8 +299,13 @@ namespace ticker.Quotes
                                 string symbol = null;
                                 lock (_fromOther)
                                 {
+                                    // Cleared under the lock the caller enqueues under, so a
+                                    // symbol queued after this finds no worker and starts one.
                                     if (_downloadMwList.Count == 0)
+                                    {
+                                        _downloaderThread = null;
                                         break;
+                                    }
                                     symbol = _downloadMwList.Dequeue();
                                 }
                                 CompanyNameGetter.MarketWatchQuote mwq = CompanyNameGetter.GetMarketWatchQuote(symbol, null);
@@ -312,7 +324,6 @@ namespace ticker.Quotes
                                     }
                                 }
                             }
-                            _downloaderThread = null;
                         });
                         _downloaderThread.Start();
                     }

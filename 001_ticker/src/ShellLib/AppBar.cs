@@ -235,9 +235,9 @@ private void sizeAppBar() {
     Screen mon = Screen.PrimaryScreen;
     var sf = _f as ticker.ScrollerForm;
     if (sf != null) {
-        if (sf.AtMonitorNumber >= 0) {
-            // AtMonitorNumber indexes Screen.AllScreens directly, so it must be below the current
-            // screen count. A negative value falls back to the primary screen.
+        if (sf.AtMonitorNumber >= 0 && sf.AtMonitorNumber < Screen.AllScreens.Length) {
+            // AtMonitorNumber indexes Screen.AllScreens directly. A negative value, or one not
+            // below the current screen count, falls back to the primary screen.
             mon = Screen.AllScreens[sf.AtMonitorNumber];
         }
     }
@@ -349,7 +349,8 @@ public bool NewBar(Rectangle floatBounds) {
     abd.uCallbackMessage = _callbackMessageID;
     uint result = ShellApi.SHAppBarMessage((uint)AppBar.Messages.New, ref abd);
     _isAppbarMode = result != 0;
-    sizeAppBar();
+    if (_isAppbarMode)
+        sizeAppBar();
     return _isAppbarMode;
 }
 

@@ -87,7 +87,8 @@ namespace pageDn
 
 			var html=downloadPage("http://www.marketwatch.com/investing/fund/"+tickerNoExt, "imrworldwide.com", timeout);
 			if (html==null) return;
-			File.WriteAllText(Environment.GetFolderPath(Environment.SpecialFolder.Personal)+"\\"+s+".html", html);
+			// A colon cannot stand in a Windows file name, so "LON:VOD" is written as "LON_VOD.html".
+			File.WriteAllText(Environment.GetFolderPath(Environment.SpecialFolder.Personal)+"\\"+s.Replace(':', '_')+".html", html);
 
 		}
 

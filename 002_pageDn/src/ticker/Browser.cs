@@ -74,7 +74,7 @@ namespace ticker
 			var oType=o.GetType();
 			var disp=oType.GetFields(BindingFlags.Instance|BindingFlags.Public|BindingFlags.NonPublic);
 			foreach (var f in disp) {
-				if (f.FieldType.IsByRef==false) continue;
+				if (f.FieldType.IsValueType) continue;
 				var subO=f.GetValue(o);
 				if (subO==null) continue;
 				f.SetValue(o, null);

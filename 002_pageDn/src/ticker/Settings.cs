@@ -48,7 +48,7 @@ namespace ticker
 			if(xdoc==null)
 				xdoc=new XDocument(docEl=new XElement("settings"));
 			if (docEl==null)
-				xdoc.Add(docEl=new XElement("settings"));
+				xdoc=new XDocument(docEl=new XElement("settings"));
 		}
 		/// <summary>
 		/// Sections hold no XDocument, so Save must go through the root.
@@ -202,7 +202,8 @@ namespace ticker
 				try {return XhtmlHexToColor(attrValue);}
 				catch {}
 			}
-			else try {return Color.FromName(attrValue);} catch {}
+			// An unknown name gives a color that is not a known one, and the default is kept.
+			else try {var c=Color.FromName(attrValue); if (c.IsKnownColor) return c;} catch {}
 			return defaultValue;
 		}
 
