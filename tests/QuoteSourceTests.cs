@@ -20,6 +20,14 @@ namespace tests
             QuoteItem.Volume, QuoteItem.AvgVolume, QuoteItem.Bid, QuoteItem.Ask, QuoteItem.BidSize, QuoteItem.AskSize
         };
 
+        public QuoteSourceTests()
+        {
+            // MarketWatch lookups fail here (pageDn has no engine), and ExTradingSource then
+            // leaves the ticker out of later requests; a quitting program's lookup worker ends at
+            // once, so these tests do not depend on what an earlier test left in Program.Quit.
+            Program.Quit = true;
+        }
+
         static Dictionary<string, QuoteResult> Read(IQuoteSource source, params string[] tickers)
         {
             Program.ApplicationSetup = new XSettings(Path.GetTempFileName());
