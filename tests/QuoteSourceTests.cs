@@ -26,6 +26,9 @@ namespace tests
             // leaves the ticker out of later requests; a quitting program's lookup worker ends at
             // once, so these tests do not depend on what an earlier test left in Program.Quit.
             Program.Quit = true;
+            // A strip of an earlier test may still be reading the Nasdaq list while the retry
+            // test below breaks the table; its failure would skip the list for 20 seconds.
+            AltDownloader._etfFailTs = DateTime.MinValue;
         }
 
         static Dictionary<string, QuoteResult> Read(IQuoteSource source, params string[] tickers)
