@@ -42,13 +42,13 @@ namespace tests
                 list.Add(g, second);
                 Assert.Equal(300, first.X);
                 Assert.Equal(300 + first.Width, second.X);
-                Assert.Null(list.GetDrawableAy(10, 5));
+                Assert.Null(list.GetDrawableAt(10, 5));
 
                 list.Draw(g);
                 Thread.Sleep(200);
                 list.Draw(g);
                 Assert.InRange(first.X, 270, 295);
-                Assert.Same(first, list.GetDrawableAy((int)first.X + 2, 5));
+                Assert.Same(first, list.GetDrawableAt((int)first.X + 2, 5));
 
                 // A drag moves every item by the mouse's move, and pending items are dropped.
                 list.SecondsToScroll800PixelsPersistant = 1e9f;

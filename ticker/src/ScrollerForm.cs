@@ -1031,7 +1031,7 @@ namespace ticker
                 if (DateTime.Now.Subtract(_lastMoveTickersTs.Value).TotalSeconds < 0.20) return;
             try
             {
-                var tdr = _ticks.GetDrawableAy(e.X, e.Y);
+                var tdr = _ticks.GetDrawableAt(e.X, e.Y);
                 if (tdr != null && tdr.TagLink != null)
                 {
                     Uri linkUri;
@@ -1351,7 +1351,7 @@ namespace ticker
             if (ScrollerSetup.Root.HasOption("NoTooltip") && ScrollerSetup.Root["NoTooltip"] == "True") return;
             var pt = MousePosition;
             var pt2 = PointToClient(pt);
-            var td = _ticks.GetDrawableAy(pt2.X, pt2.Y);
+            var td = _ticks.GetDrawableAt(pt2.X, pt2.Y);
             string tickingTag = null;
             if (td != null)
             {

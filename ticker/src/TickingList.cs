@@ -240,7 +240,7 @@ namespace ticker
         /// <summary>
         /// The item under the point, or null.
         /// </summary>
-        public TickingItem GetDrawableAy(int x, int y)
+        public TickingItem GetDrawableAt(int x, int y)
         {
             lock (_items)
                 return _items.FirstOrDefault(i => x >= i.X && x < i.X + i.Width);
