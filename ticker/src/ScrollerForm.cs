@@ -631,7 +631,7 @@ namespace ticker
             }
             _swRefresh.Reset();
             _swRefresh.Start();
-            CompanyNameGetter.KillB();
+            CompanyNameGetter.KillBrowser();
         }
         /// <summary>
         /// On failure the list becomes null, which leaves the strip with nothing to add until the

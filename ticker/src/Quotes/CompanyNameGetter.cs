@@ -34,9 +34,9 @@ namespace ticker.Quotes
 
         /// <summary>
         /// A single hidden browser form shared by every browser-based read. It is created on the UI
-        /// thread when first needed and torn down by KillB.
+        /// thread when first needed and torn down by KillBrowser.
         /// </summary>
-        public static Browser B;
+        public static Browser SharedBrowser;
 
         /// <summary>
         /// Maps an exchange suffix (".L") or prefix ("LON:") to the query string appended to the
@@ -109,16 +109,16 @@ namespace ticker.Quotes
         }
 
         /// <summary>
-        /// B is cleared before the form is closed, so a concurrent reader creates a fresh browser
-        /// instead of using one being disposed. The form belongs to the UI thread, so Close and
-        /// Dispose run there.
+        /// SharedBrowser is cleared before the form is closed, so a concurrent reader creates a
+        /// fresh browser instead of using one being disposed. The form belongs to the UI thread,
+        /// so Close and Dispose run there.
         /// </summary>
-        public static void KillB()
+        public static void KillBrowser()
         {
-            if (B == null)
+            if (SharedBrowser == null)
                 return;
-            var b = B;
-            B = null;
+            var b = SharedBrowser;
+            SharedBrowser = null;
             if (Program.DefaultScroller.InvokeRequired)
             {
                 Program.DefaultScroller.Invoke(new Action(() =>
@@ -144,14 +144,14 @@ namespace ticker.Quotes
         /// </summary>
         private static string readUrlAtBrowser(string url, string endBrowserAfterResultFromUrl, string stopsIfLineContains = null, Action<string> tryParse = null, Func<bool> shouldStop = null, int timeout = 6000)
         {
-            if (B == null)
+            if (SharedBrowser == null)
                 Program.DefaultScroller.Invoke(new Action(() =>
                 {
                     // The form is placed just past the bottom-right corner of the primary screen
                     // with near-zero opacity. It is shown once so its handle and browser get
                     // created, then hidden.
                     var screenSize = Screen.PrimaryScreen.Bounds;
-                    B = new Browser()
+                    SharedBrowser = new Browser()
                     {
                         // set to less than 1, giving some probability it will work if not shown and even if not uncommented
                         Opacity = 0.01,
@@ -159,8 +159,8 @@ namespace ticker.Quotes
                         StartPosition = FormStartPosition.Manual,
                         Location = new Point(screenSize.Right + 1, screenSize.Bottom + 1)
                     };
-                    B.Show();
-                    B.Visible = false;
+                    SharedBrowser.Show();
+                    SharedBrowser.Visible = false;
                 }));
             var ev = new AutoResetEvent(false);
             string html = null;
@@ -170,16 +170,16 @@ namespace ticker.Quotes
             {
                 if (!atUrl.Contains(endBrowserAfterResultFromUrl))
                     return;
-                html = B.FinalHTML;
+                html = SharedBrowser.FinalHTML;
                 ev.Set();
             };
-            B.Navigated += handle;
-            B.Navigate(url);
+            SharedBrowser.Navigated += handle;
+            SharedBrowser.Navigate(url);
             // The handler is detached and the browser sent to a blank page whether or not the wait
             // succeeded. This way a late navigation cannot set html or the event after return.
             bool timedOut = !ev.WaitOne(timeout);
-            B.Navigated -= handle;
-            B.Navigate("about:blank");
+            SharedBrowser.Navigated -= handle;
+            SharedBrowser.Navigate("about:blank");
             if (timedOut)
                 return null;
             using (var strReader = new StringReader(html))
@@ -275,11 +275,11 @@ namespace ticker.Quotes
         /// </summary>
         private static IEnumerable<string> readUrlLinesAtBrowser(string url, string endBrowserAfterResultFromUrl, string stopsIfLineContains = null, Action<string> tryParse = null, Func<bool> shouldStop = null, int timeout = 6000)
         {
-            if (B == null)
+            if (SharedBrowser == null)
                 Program.DefaultScroller.Invoke(new Action(() =>
                 {
                     var screenSize = Screen.PrimaryScreen.Bounds;
-                    B = new Browser()
+                    SharedBrowser = new Browser()
                     {
                         // set to less than 1, giving some probability it will work if not shown and even if not uncommented
                         Opacity = 0.01,
@@ -287,8 +287,8 @@ namespace ticker.Quotes
                         StartPosition = FormStartPosition.Manual,
                         Location = new Point(screenSize.Right + 1, screenSize.Bottom + 1)
                     };
-                    B.Show();
-                    B.Visible = false;
+                    SharedBrowser.Show();
+                    SharedBrowser.Visible = false;
                 }));
 
             var ev = new AutoResetEvent(false);
@@ -297,14 +297,14 @@ namespace ticker.Quotes
             {
                 if (!atUrl.Contains(endBrowserAfterResultFromUrl))
                     return;
-                html = B.FinalHTML;
+                html = SharedBrowser.FinalHTML;
                 ev.Set();
             };
-            B.Navigated += handle;
-            B.Navigate(url);
+            SharedBrowser.Navigated += handle;
+            SharedBrowser.Navigate(url);
             bool timedOut = !ev.WaitOne(timeout);
-            B.Navigated -= handle;
-            B.Navigate("about:blank");
+            SharedBrowser.Navigated -= handle;
+            SharedBrowser.Navigate("about:blank");
             if (timedOut)
                 yield break;
 
