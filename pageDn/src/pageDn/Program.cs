@@ -25,23 +25,23 @@ namespace pageDn
 		/// </summary>
 		static string downloadPage(string url, string endBrowserAfterResultFromUrl, int timeout)
 		{
-			var scrs=Screen.PrimaryScreen.Bounds;
+			var screenBounds=Screen.PrimaryScreen.Bounds;
 			// Nearly transparent and placed just past the primary screen's bottom-right corner, so
 			// showing it does not flash a window.
-			var B=	new ticker.Browser() { Opacity=0.01, ShowInTaskbar=false, StartPosition= FormStartPosition.Manual, Location=new Point(scrs.Right+1,scrs.Bottom+1) }; 
+			var browser=	new ticker.Browser() { Opacity=0.01, ShowInTaskbar=false, StartPosition= FormStartPosition.Manual, Location=new Point(screenBounds.Right+1,screenBounds.Bottom+1) }; 
 			// Show runs before hiding so the form's handle and embedded browser are created.
-			B.Show();
+			browser.Show();
 			// Under a debugger the window is made visible at the origin and the wait is five times
 			// longer, e.g. 9000 becomes 45000 ms.
-			if (Debugger.IsAttached) { B.Opacity=1; B.Location=Point.Empty; timeout*=5; } else
-				B.Visible=false;
+			if (Debugger.IsAttached) { browser.Opacity=1; browser.Location=Point.Empty; timeout*=5; } else
+				browser.Visible=false;
 			string html=null;
 			EventHandler<string> onNavigated=(sender,atUrl)=>{
 				if (!atUrl.Contains(endBrowserAfterResultFromUrl)) return;
-				html=B.FinalHTML;
+				html=browser.FinalHTML;
 			};
-			B.Navigated+=onNavigated;
-			B.Navigate(url);
+			browser.Navigated+=onNavigated;
+			browser.Navigate(url);
 
 			var sw=new Stopwatch();
 			sw.Start();
@@ -53,10 +53,10 @@ namespace pageDn
 				if (sw.ElapsedMilliseconds>timeout) break;
 			}
 			// Unhooked before navigating away so the blank page cannot overwrite html.
-			B.Navigated-=onNavigated;
-			B.Navigate("about:blank");
-			B.Close();
-			B.Dispose();
+			browser.Navigated-=onNavigated;
+			browser.Navigate("about:blank");
+			browser.Close();
+			browser.Dispose();
 			return html;
 		}
 
@@ -66,8 +66,8 @@ namespace pageDn
 			var args=Environment.GetCommandLineArgs();
 			// args[0] is the executable path, so at least one real argument is needed.
 			if (args.Length<2) return;
-			var fnc=Path.DirectorySeparatorChar;
-			var settings= new XSettings(Environment.GetFolderPath(Environment.SpecialFolder.Personal)+fnc+"stocksTicker options.xml");
+			var separator=Path.DirectorySeparatorChar;
+			var settings= new XSettings(Environment.GetFolderPath(Environment.SpecialFolder.Personal)+separator+"stocksTicker options.xml");
 			var secSet=settings.GetSection("PageDn");
 			var timeout=secSet.GetValue("timeout", 9000);
 			string s=args[1];
