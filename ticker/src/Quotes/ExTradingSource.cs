@@ -276,12 +276,12 @@ namespace ticker.Quotes
                 Symbol listed;
                 if (_symbols.TryGetValue(quote.symbol, out listed))
                     r.Add(QuoteItem.CompanyName, listed.name);
-                bool foLookupNecessary;
-                lock (_fromOther) { foLookupNecessary = _fromOther.ContainsKey(quote.symbol) || _avoidTickers.Contains(quote.symbol); }
+                bool knownOrAvoided;
+                lock (_fromOther) { knownOrAvoided = _fromOther.ContainsKey(quote.symbol) || _avoidTickers.Contains(quote.symbol); }
 
                 // Queues symbols not yet known or avoided, or all of them on the hourly refresh;
                 // duplicates may be queued.
-                if (!foLookupNecessary || extendedFromOtherList)
+                if (!knownOrAvoided || extendedFromOtherList)
                 {
                     lock (_fromOther) {
                         if (!_fromOther.ContainsKey(quote.symbol))
@@ -334,7 +334,6 @@ namespace ticker.Quotes
                         marketWatchQuote = _fromOther[quote.symbol];
                 if (marketWatchQuote != null)
                 {
-                    var lastPrice = marketWatchQuote.Price;
                     // Previous close is derived from MarketWatch: price 105 with change 5 gives
                     // 100; null if either value is null.
                     var prevClose = marketWatchQuote.Price - marketWatchQuote.PriceChange;
