@@ -125,10 +125,10 @@ public Edges Edge {
             return;
         _edge = value;
         if (value == Edges.Float) {
-            Rectangle foo;
-            RemoveBar(out foo);
+            Rectangle lastFloatRect;
+            RemoveBar(out lastFloatRect);
             if (!NeverApplyFormBounds)
-                _f.Bounds = foo;
+                _f.Bounds = lastFloatRect;
         }
         else
             NewBar(_f.Bounds);
@@ -148,8 +148,8 @@ public void Dispose() {
     _f.SizeChanged -= new EventHandler(f_SizeChanged);
     _f.FormClosing -= new FormClosingEventHandler(f_FormClosing);
 
-    Rectangle foo;
-    RemoveBar(out foo);
+    Rectangle lastFloatRect;
+    RemoveBar(out lastFloatRect);
 
     Application.RemoveMessageFilter(this);
 
