@@ -456,11 +456,11 @@ namespace ticker
                     foreach (
                         var renameItem in
                         from renameLine in ScrollerSetup.Root.docEl.Descendants("renameStock")
-                        let i = new { renameLine, compantNameEl = renameLine.Element("companyName") }
-                        where i.compantNameEl != null
-                        let j = new { i, tickerEl = i.renameLine.Element("ticker") }
-                        where j.tickerEl != null
-                        select new { Ticker = j.tickerEl.Value, CompanyName = j.i.compantNameEl.Value })
+                        let companyNameEl = renameLine.Element("companyName")
+                        where companyNameEl != null
+                        let tickerEl = renameLine.Element("ticker")
+                        where tickerEl != null
+                        select new { Ticker = tickerEl.Value, CompanyName = companyNameEl.Value })
                     {
                         if (!_renameStocks.ContainsKey(renameItem.Ticker))
                             _renameStocks.Add(renameItem.Ticker, renameItem.CompanyName);
