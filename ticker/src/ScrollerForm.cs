@@ -685,18 +685,18 @@ namespace ticker
         /// </summary>
         private void callTimerTickForAllForms(object sender, EventArgs e)
         {
-            foreach (var asl in Program.Screens)
+            foreach (var screenLines in Program.Screens)
             {
-                foreach (var sf in asl.BottomLines.Union(asl.TopLines))
+                foreach (var sf in screenLines.BottomLines.Union(screenLines.TopLines))
                 {
                     sf.timerTick(false);
                     sf.Refresh();
                 }
             }
-            foreach (var c_ in Program.CustomPositioned)
+            foreach (var sf in Program.CustomPositioned)
             {
-                c_.timerTick(false);
-                c_.Refresh();
+                sf.timerTick(false);
+                sf.Refresh();
             }
         }
         private void timerTick(bool forceRefreshNow = false)
@@ -1167,17 +1167,16 @@ namespace ticker
 
         private void editStocksToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            var sss = string.Join(",", _stocks);
-            var fs = new EditTextForm
+            var editForm = new EditTextForm
             {
-                Text = "Edit stocks list", textBox1 = {Text = sss}
+                Text = "Edit stocks list", textBox1 = {Text = string.Join(",", _stocks)}
             };
-            fs.ShowDialog();
+            editForm.ShowDialog();
             try
             {
                 // Uses the same splitting rules as the saved "stocksList" value, so an edited list
                 // round-trips through the settings.
-                _stocks = fs.textBox1.Text.Replace(", ", ",").Replace("  ", " ").Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                _stocks = editForm.textBox1.Text.Replace(", ", ",").Replace("  ", " ").Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 _quotes = null;
                 TickingOption = TickerOption.Quotes;
                 _ticks.TrimPending();
