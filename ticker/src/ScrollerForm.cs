@@ -1412,7 +1412,6 @@ namespace ticker
         private void downloadStockHeadlines(string ticker, TickingText tickingText)
         {
             var url = "https://feeds.finance.yahoo.com/rss/2.0/headline?s=" + ticker + "&region=US&lang=en-US";
-            Func<object, float> convert;
             SimpleRSS ss;
             try
             {
@@ -1434,21 +1433,19 @@ namespace ticker
             var tipBuilder = new StringBuilder();
             // Formats one quote field with a label and a fixed number of decimals. Example: 1234.5
             // with 2 decimals gives "1,234.50". A missing field gives an empty string.
-            string ea(QuoteItem qi, string nm, int decimalPlaces)
+            string formatItem(QuoteItem qi, string label, int decimalPlaces)
             {
                 if (!_quotes[ticker].ContainsKey(qi))
                     return "";
-                return nm + convert(_quotes[ticker][qi]).ToString("N0" + decimalPlaces) + " ";
+                return label + Convert.ToSingle(_quotes[ticker][qi]).ToString("N0" + decimalPlaces) + " ";
             }
             // A missing or failed quote for this ticker drops only the volume and bid/ask lines.
             // The headlines are still listed.
             try
             {
-                
-                convert = Convert.ToSingle;
-                tipBuilder.AppendLine("* " + ea(QuoteItem.Volume, "vol:", 0) + ea(QuoteItem.AvgVolume, "average vol:", 0));
+                tipBuilder.AppendLine("* " + formatItem(QuoteItem.Volume, "vol:", 0) + formatItem(QuoteItem.AvgVolume, "average vol:", 0));
                 if (_quotes[ticker].ContainsKey(QuoteItem.Bid))
-                    tipBuilder.AppendLine("* " + ea(QuoteItem.Bid, "bid:", 2) + "x " + ea(QuoteItem.BidSize, "", 0) + ea(QuoteItem.Ask, "ask:", 2) + "x " + ea(QuoteItem.AskSize, "", 0));
+                    tipBuilder.AppendLine("* " + formatItem(QuoteItem.Bid, "bid:", 2) + "x " + formatItem(QuoteItem.BidSize, "", 0) + formatItem(QuoteItem.Ask, "ask:", 2) + "x " + formatItem(QuoteItem.AskSize, "", 0));
                 tipBuilder.AppendLine("");
             }
             catch
