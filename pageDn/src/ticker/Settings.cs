@@ -45,8 +45,6 @@ namespace ticker
 					docEl=xdoc.Element("settings");
 				}
 				catch {}
-			if(xdoc==null)
-				xdoc=new XDocument(docEl=new XElement("settings"));
 			if (docEl==null)
 				xdoc=new XDocument(docEl=new XElement("settings"));
 		}
