@@ -184,10 +184,10 @@ namespace ticker
 		/// </summary>
 		static Color XhtmlHexToColor (string xhtmlColorValue)
 		{
-			Func<string, int, int> i=(txt, index)=>{
+			Func<string, int, int> hexPair=(txt, index)=>{
 				return int.Parse(txt.Substring(1+index*2, 2), System.Globalization.NumberStyles.HexNumber);
 			};
-			var r=i(xhtmlColorValue, 0);var g=i(xhtmlColorValue, 1);var b=i(xhtmlColorValue, 2);
+			var r=hexPair(xhtmlColorValue, 0);var g=hexPair(xhtmlColorValue, 1);var b=hexPair(xhtmlColorValue, 2);
 			return Color.FromArgb(r, g, b);
 		}
 
