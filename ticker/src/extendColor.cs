@@ -12,7 +12,7 @@ namespace ticker
                 // Relies on the KnownColor range AliceBlue through YellowGreen, which holds the
                 // named web colors and excludes system colors.
                 for (int i = (int)KnownColor.AliceBlue; i <= (int)KnownColor.YellowGreen; i++)
-                    yield return (KnownColor)Enum.ToObject(typeof(KnownColor), i);
+                    yield return (KnownColor)i;
             }
         }
         public static KnownColor ClosestKnownColor(this Color c)
@@ -24,7 +24,7 @@ namespace ticker
                 Color newC = Color.FromKnownColor(kc);
                 // Manhattan distance over RGB, 0 to 765; alpha is ignored. For example, (10,20,30)
                 // against (0,0,0) scores 60.
-                float curRootDiff = (Math.Abs((int)c.R - (int)newC.R) + Math.Abs((int)c.G - (int)newC.G) + Math.Abs((int)c.B - (int)newC.B));
+                float curRootDiff = Math.Abs(c.R - newC.R) + Math.Abs(c.G - newC.G) + Math.Abs(c.B - newC.B);
                 // Using <= lets a later color in the enumeration win a tie.
                 if (curRootDiff <= rootDiff)
                 {
