@@ -657,7 +657,7 @@ namespace ticker.Quotes
                         {
                             foreach (var line in readUrlLines("http://www.nasdaq.com/investing/etfs/etf-finder-results.aspx?download=Yes").Skip(1))
                             {
-                                NasdaqEtfQuote x = default(NasdaqEtfQuote);
+                                var x = new NasdaqEtfQuote();
                                 x.Parse(line);
                                 if (!_companyNames.ContainsKey(x.Symbol))
                                     _companyNames[x.Symbol] = x.Name;
@@ -748,7 +748,7 @@ namespace ticker.Quotes
         {
             foreach (var line in readUrlLines("http://www.nasdaq.com/investing/etfs/etf-finder-results.aspx?download=Yes").Skip(1))
             {
-                NasdaqEtfQuote x = default(NasdaqEtfQuote);
+                var x = new NasdaqEtfQuote();
                 x.Parse(line);
                 yield return x;
             }
