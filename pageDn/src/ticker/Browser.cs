@@ -72,15 +72,15 @@ namespace ticker
 			if (o==null)
 				return;
 			var oType=o.GetType();
-			var disp=oType.GetFields(BindingFlags.Instance|BindingFlags.Public|BindingFlags.NonPublic);
-			foreach (var f in disp) {
+			var fields=oType.GetFields(BindingFlags.Instance|BindingFlags.Public|BindingFlags.NonPublic);
+			foreach (var f in fields) {
 				if (f.FieldType.IsValueType) continue;
 				var subO=f.GetValue(o);
 				if (subO==null) continue;
 				f.SetValue(o, null);
 
-				var dsp=subO as IDisposable;
-				if (dsp!=null) dsp.Dispose();
+				var disposable=subO as IDisposable;
+				if (disposable!=null) disposable.Dispose();
 				try {
 					if (Marshal.IsComObject(subO))
 						Marshal.ReleaseComObject(subO);
