@@ -225,7 +225,7 @@ namespace ticker
                 if (!ApplicationSetup.GetValue("IsAppBar", false))
                     return;
                 Rectangle unionTopMost = Rectangle.Empty, unionBottomMost = Rectangle.Empty;
-                ScrollerForm last1 = null, last2 = null;
+                ScrollerForm topEdgeForm = null, bottomEdgeForm = null;
                 foreach (ScrollerForm sf in AllScrollers)
                 {
                     // Lines pinned to a monitor register as app bars themselves. Other top and
@@ -240,9 +240,9 @@ namespace ticker
                         Rectangle r = sf.SetAsTopMost();
                         if (sf.IsTopLine)
                         {
-                            if (last1 == null)
+                            if (topEdgeForm == null)
                             {
-                                last1 = sf;
+                                topEdgeForm = sf;
                                 unionTopMost = r;
                             }
                             else
@@ -250,9 +250,9 @@ namespace ticker
                         }
                         else if (BottomLines.Contains(sf))
                         {
-                            if (last2 == null)
+                            if (bottomEdgeForm == null)
                             {
-                                last2 = sf;
+                                bottomEdgeForm = sf;
                                 unionBottomMost = r;
                             }
                             else
@@ -260,10 +260,10 @@ namespace ticker
                         }
                     }
                 }
-                if (last1 != null)
-                    last1.ForceAppBar(unionTopMost);
-                if (last2 != null)
-                    last2.ForceAppBar(unionBottomMost);
+                if (topEdgeForm != null)
+                    topEdgeForm.ForceAppBar(unionTopMost);
+                if (bottomEdgeForm != null)
+                    bottomEdgeForm.ForceAppBar(unionBottomMost);
             }
         }
         /// <summary>
